@@ -76,6 +76,7 @@ public partial class App : Application
             Archivos.EliminarLog();
 
         Archivos.CrearCarpeta(Config.CarpetaAplicacion);
+        Log.EscribirError(Cadenas.Log_Inicia, null);
         Config.CargarConfiguracion();
 
         string[] args = e.Args;
@@ -101,6 +102,7 @@ public partial class App : Application
             Config.NombreCarpetaDestino = Path.GetFileName(Path.GetDirectoryName(args[0] + "\\"));
         }
 
+        Registro.CrearMenuContextualCustomFolder(Config.CarpetaInstalacion);
         new MainWindow().Show();
     }
 

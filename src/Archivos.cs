@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Threading.Tasks;
+using CustomFolder4.Interop;
 
 namespace CustomFolder4;
 

@@ -255,7 +255,7 @@ public partial class MainWindow : VentanaBase
     private RecursosEstilo ObtenerRecursos(int estilo)
     {
         // The cache keeps the original bitmaps and is never handed out directly.
-        if (_cacheRecursos.TryGetValue(estilo, out RecursosEstilo? r))
+        if (_cacheRecursos.TryGetValue(estilo, out RecursosEstilo r))
         {
             // Se devuelven clones para que el que recibe pueda soltarlos y la caché quede intacta.
             return new RecursosEstilo((Bitmap)r.Mascara1.Clone(), (Bitmap)r.Mascara2.Clone(),

@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using WinForms = System.Windows.Forms;
 using IOPath = System.IO.Path;
-using Cadenas = CustomFolder4.Resources.Recursos;
 using Window = System.Windows.Window;
 using MessageBox = System.Windows.MessageBox;
 using Color = System.Drawing.Color;

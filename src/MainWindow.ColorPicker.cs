@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using CustomFolder4.Models;
 using WpfPoint = System.Windows.Point;
 using WpfColor = System.Windows.Media.Color;
 using DrawingColor = System.Drawing.Color;

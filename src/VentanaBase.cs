@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -123,6 +124,19 @@ public class VentanaBase : Window
         // throws if the left button is not down, which is why there is a guard above.
         DragMove();
         Cursor = null;
+    }
+
+    // Abre un enlace en el navegador predeterminado; un fallo solo se registra.
+    protected static void AbrirEnlace(string url)
+    {
+        try
+        {
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+        }
+        catch (Exception ex)
+        {
+            Log.EscribirError(nameof(AbrirEnlace), ex.ToString());
+        }
     }
 
     protected void OnBtnEnter(object sender, MouseEventArgs e) { if (sender is System.Windows.Controls.Image img && img.IsEnabled) img.Opacity = 0.7; }
