@@ -696,11 +696,12 @@ internal static class Archivos
     {
         var iconos = CargarArchivosCarpeta(ubicacion, PatronIco);
         string? ultimo = null;
-        // "Last" follows the order the file system returns, which is not sorted. With several .ico
-        // files the choice is not defined.
+        // The newest icon wins: a synchronised .cf may still hold the old icon beside the new one,
+        // and the order the file system lists them in says nothing about which came last.
         foreach (var icono in iconos)
         {
-            ultimo = icono;
+            if (ultimo is null || File.GetLastWriteTimeUtc(icono) > File.GetLastWriteTimeUtc(ultimo))
+                ultimo = icono;
         }
         return ultimo;
     }

@@ -454,6 +454,9 @@ namespace CustomFolder4
                 case InputKey.Y:
                     OnCambiarSkin(null, null);
                     return true;
+                case InputKey.Escape:
+                    CerrarPanelesVisibles();
+                    return true;
             }
             return false;
         }

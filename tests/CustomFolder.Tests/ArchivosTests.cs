@@ -65,7 +65,7 @@ public class ArchivosTests
     }
 
     [Fact]
-    public void ObtieneIconoCloud_YDevolverNombreArchivo()
+    public void ObtieneIconoCloud_TomaElMasNuevo_YDevolverNombreArchivo()
     {
         string cf = Path.Combine(Entorno.CarpetaTemporal(), ".cf");
         Assert.Null(Archivos.ObtieneIconoCloud(cf));
@@ -73,6 +73,14 @@ public class ArchivosTests
         Assert.Null(Archivos.ObtieneIconoCloud(cf));
         File.WriteAllText(Path.Combine(cf, "Nube.ico"), "");
         File.WriteAllText(Path.Combine(cf, "nota.txt"), "");
+        Assert.Equal(Path.Combine(cf, "Nube.ico"), Archivos.ObtieneIconoCloud(cf));
+
+        // With an older icon still beside it, the newest one is taken, whatever the names.
+        foreach (string nombre in new[] { "A.ico", "Z.ico" })
+        {
+            File.WriteAllText(Path.Combine(cf, nombre), "");
+            File.SetLastWriteTimeUtc(Path.Combine(cf, nombre), DateTime.UtcNow.AddHours(-1));
+        }
         Assert.Equal(Path.Combine(cf, "Nube.ico"), Archivos.ObtieneIconoCloud(cf));
 
         Assert.Equal("Nube.ico", Archivos.DevolverNombreArchivo(@"C:\Nube\.cf\Nube.ico"));
