@@ -176,6 +176,8 @@ public partial class MainWindow
         var muestra = new Grid();
         fondoIcono.Child = muestra;
         Poner(lienzo, fondoIcono, 16, 56);
+        // Above the rest of the window, so a dragged image stays visible past the preview box.
+        Panel.SetZIndex(fondoIcono, 1);
 
         rectGlassBg.Fill = new SolidColorBrush(Color.FromArgb(40, 255, 255, 255));
         rectGlassBg.Stroke = new SolidColorBrush(Color.FromArgb(90, 255, 255, 255));
@@ -316,14 +318,7 @@ public partial class MainWindow
     /// </summary>
     private void ConstruirPanelesEmblema(Canvas columna)
     {
-        canvasPosicionEmblema.Width = 150;
-        canvasPosicionEmblema.Height = 150;
-        Poner(columna, canvasPosicionEmblema, 292, 84);
-        lblEmblemaGroupTitulo.FontWeight = FontWeights.SemiBold;
-        Poner(canvasPosicionEmblema, lblEmblemaGroupTitulo, 0, 0);
-        tbEmblemaInstruccionPos.Width = 150;
-        tbEmblemaInstruccionPos.TextWrapping = TextWrapping.Wrap;
-        Poner(canvasPosicionEmblema, tbEmblemaInstruccionPos, 0, 20);
+        GrupoConTitulo(columna, canvasPosicionEmblema, lblEmblemaGroupTitulo, tbEmblemaInstruccionPos);
         gridPosicion.Rows = 3;
         gridPosicion.Columns = 3;
         gridPosicion.Width = gridPosicion.Height = 84;
@@ -332,14 +327,7 @@ public partial class MainWindow
         Poner(canvasPosicionEmblema, btnAgregarEmblema, 90, 22);
         Poner(canvasPosicionEmblema, btnCancelarEmblema, 90, 52);
 
-        canvasInstruccionPng.Width = 150;
-        canvasInstruccionPng.Height = 150;
-        Poner(columna, canvasInstruccionPng, 292, 84);
-        lblPngInstruccionTitulo.FontWeight = FontWeights.SemiBold;
-        Poner(canvasInstruccionPng, lblPngInstruccionTitulo, 0, 0);
-        tbPngInstruccion.Width = 150;
-        tbPngInstruccion.TextWrapping = TextWrapping.Wrap;
-        Poner(canvasInstruccionPng, tbPngInstruccion, 0, 20);
+        GrupoConTitulo(columna, canvasInstruccionPng, lblPngInstruccionTitulo, tbPngInstruccion);
 
         canvasTransformPanel.Width = 150;
         canvasTransformPanel.Height = 80;
@@ -366,6 +354,21 @@ public partial class MainWindow
 
         foreach (var panel in new UIElement[] { canvasPosicionEmblema, canvasInstruccionPng, canvasTransformPanel })
             panel.Visibility = Visibility.Collapsed;
+    }
+
+    /// <summary>
+    /// A group in the preview's side column: a bold title with a wrapped text under it. The
+    /// emblem grid and the image instructions share the same place, one mode at a time.
+    /// </summary>
+    private static void GrupoConTitulo(Canvas columna, Canvas grupo, TextBlock titulo, TextBlock texto)
+    {
+        grupo.Width = grupo.Height = 150;
+        Poner(columna, grupo, 292, 84);
+        titulo.FontWeight = FontWeights.SemiBold;
+        Poner(grupo, titulo, 0, 0);
+        texto.Width = 150;
+        texto.TextWrapping = TextWrapping.Wrap;
+        Poner(grupo, texto, 0, 20);
     }
 
     private static void Dial(Canvas dial, System.Windows.Shapes.Line linea)

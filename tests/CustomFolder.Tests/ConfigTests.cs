@@ -60,6 +60,14 @@ public class ConfigTests
         Assert.NotEqual(conEmblema, Config.NombreArchivo());
         Config.ResetNombresEmblemas();
 
+        // A built-in emblem wins over a user one of the same name; the user one is found alone.
+        string usuario = Path.Combine(emblemas, Config.CarpetaEmblemsUsuario);
+        Directory.CreateDirectory(usuario);
+        File.WriteAllText(Path.Combine(usuario, "prueba-emblema.png"), "");
+        File.WriteAllText(Path.Combine(usuario, "solo-usuario.png"), "");
+        Assert.Equal(Path.Combine(emblemas, "prueba-emblema.png"), Config.RutaEmblema("prueba-emblema.png"));
+        Assert.Equal(Path.Combine(usuario, "solo-usuario.png"), Config.RutaEmblema("solo-usuario.png"));
+
         string iconos = Path.Combine(Config.CarpetaInstalacion, Config.CarpetaIcons);
         Directory.CreateDirectory(iconos);
         File.WriteAllText(Path.Combine(iconos, "prueba.ico"), "uno");

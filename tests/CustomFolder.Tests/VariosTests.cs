@@ -42,6 +42,36 @@ public class VariosTests
     }
 
     [Fact]
+    public void ArchivosSoltados_SeAdmitenSegunSuExtension()
+    {
+        // Icons panel: PNG or ICO; preview: JPG, JPEG or PNG; emblems: PNG only. Case is ignored.
+        Assert.True(Archivos.EsImagenValida("a.ICO") && Archivos.EsImagenValida("a.png"));
+        Assert.False(Archivos.EsImagenValida("a.jpg"));
+        Assert.True(Archivos.EsImagenArrastrable("a.Jpeg") && Archivos.EsImagenArrastrable("a.jpg") && Archivos.EsImagenArrastrable("a.PNG"));
+        Assert.False(Archivos.EsImagenArrastrable("a.ico"));
+        Assert.True(Archivos.EsEmblemaPng("a.Png"));
+        Assert.False(Archivos.EsEmblemaPng("a.ico"));
+    }
+
+    [Fact]
+    public void IconoMuestra_RestablecerDevuelveLaCopiaYLaConserva()
+    {
+        var original = new Bitmap(4, 4);
+        original.SetPixel(1, 1, Color.Red);
+        IconoMuestra.ImagenIcono = original;
+        IconoMuestra.BackupImagen();
+
+        IconoMuestra.ImagenIcono = new Bitmap(4, 4);
+        IconoMuestra.RestablecerImagen();
+        Assert.Equal(Color.Red.ToArgb(), ((Bitmap)IconoMuestra.ImagenIcono!).GetPixel(1, 1).ToArgb());
+
+        // Replacing the image disposes it, but the backup stays usable for a second restore.
+        IconoMuestra.ImagenIcono = new Bitmap(4, 4);
+        IconoMuestra.RestablecerImagen();
+        Assert.Equal(Color.Red.ToArgb(), ((Bitmap)IconoMuestra.ImagenIcono!).GetPixel(1, 1).ToArgb());
+    }
+
+    [Fact]
     public void Cadenas_TienenTextoEnInglesYEnEspanol()
     {
         var propiedades = typeof(Cadenas).GetProperties(BindingFlags.Static | BindingFlags.NonPublic)
@@ -60,7 +90,7 @@ public class VariosTests
             Assert.NotEqual(espanol, Cadenas.Config_Titulo);
             // A language without its own texts falls back to English.
             Cadenas.Culture = CultureInfo.GetCultureInfo("fr");
-            Assert.Equal(Cadenas.Config_Titulo, "Settings");
+            Assert.Equal("Settings", Cadenas.Config_Titulo);
         }
         finally
         {
