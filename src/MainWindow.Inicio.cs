@@ -385,12 +385,11 @@ public partial class MainWindow
         dial.Children.Add(linea);
     }
 
-    private static T Poner<T>(Panel padre, T hijo, double x, double y) where T : UIElement
+    private static void Poner(Panel padre, UIElement hijo, double x, double y)
     {
         Canvas.SetLeft(hijo, x);
         Canvas.SetTop(hijo, y);
         padre.Children.Add(hijo);
-        return hijo;
     }
 
     private static void Boton(Panel padre, Image boton, string png, double x, double y, double lado)

@@ -83,8 +83,14 @@ public partial class PanelConfig : VentanaBase
         chkShiftMenu.IsChecked = Config.UsarShiftMenuContextual;
         chkCategorias.IsChecked = Config.MostrarCategoriasEmblemas;
 
-        _cargando = true;
         cmbIdioma.ItemsSource = Idiomas.ListaIdiomas;
+        SeleccionarIdiomaActual();
+    }
+
+    /// <summary>Selects the language in use without asking about a change.</summary>
+    private void SeleccionarIdiomaActual()
+    {
+        _cargando = true;
         cmbIdioma.SelectedItem = Idiomas.ListaIdiomas.FirstOrDefault(i => i.Key == Config.IdiomaActual);
         _cargando = false;
     }
@@ -141,9 +147,7 @@ public partial class PanelConfig : VentanaBase
         }
 
         // Declined: the combo goes back to the language in use.
-        _cargando = true;
-        cmbIdioma.SelectedItem = Idiomas.ListaIdiomas.FirstOrDefault(i => i.Key == Config.IdiomaActual);
-        _cargando = false;
+        SeleccionarIdiomaActual();
     }
 
     private void OnRestablecerAvisos(object sender, RoutedEventArgs e)
