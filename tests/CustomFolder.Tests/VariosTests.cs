@@ -72,25 +72,21 @@ public class VariosTests
     }
 
     [Fact]
-    public void Cadenas_TienenTextoEnInglesYEnEspanol()
+    public void Cadenas_TienenTextoEnCadaIdiomaDeLaLista()
     {
         var propiedades = typeof(Cadenas).GetProperties(BindingFlags.Static | BindingFlags.NonPublic)
             .Where(p => p.PropertyType == typeof(string)).ToList();
         Assert.Equal(166, propiedades.Count);
         try
         {
-            foreach (string idioma in new[] { "en", "es" })
+            var titulos = new HashSet<string>();
+            foreach (Clave idioma in Idiomas.ListaIdiomas)
             {
-                Cadenas.Culture = CultureInfo.GetCultureInfo(idioma);
-                Assert.All(propiedades, p => Assert.False(string.IsNullOrWhiteSpace((string?)p.GetValue(null)), p.Name));
+                Cadenas.Culture = CultureInfo.GetCultureInfo(idioma.Key);
+                Assert.All(propiedades, p => Assert.False(string.IsNullOrWhiteSpace((string?)p.GetValue(null)), idioma.Key + " " + p.Name));
+                // Each language shows its own text, not the English fallback.
+                Assert.True(titulos.Add(Cadenas.Config_Titulo), idioma.Key);
             }
-
-            string espanol = Cadenas.Config_Titulo;
-            Cadenas.Culture = CultureInfo.GetCultureInfo("en");
-            Assert.NotEqual(espanol, Cadenas.Config_Titulo);
-            // A language without its own texts falls back to English.
-            Cadenas.Culture = CultureInfo.GetCultureInfo("fr");
-            Assert.Equal("Settings", Cadenas.Config_Titulo);
         }
         finally
         {
