@@ -340,21 +340,29 @@ internal static class Archivos
     }
 
     /// <summary>
-    /// Lee el valor de IconFile de un desktop.ini.
+    /// Lee el icono de un desktop.ini: el valor de IconFile, o el de IconResource sin su índice.
     /// </summary>
     /// <param name="carpeta">Ruta de la carpeta que contiene el desktop.ini</param>
-    /// <returns>El valor de IconFile, o null si no existe el archivo o la clave.</returns>
+    /// <returns>La ruta del icono, o null si no existe el archivo o la clave.</returns>
     private static string? LeerIconoDesktopIni(string carpeta)
     {
         string ini = Path.Combine(carpeta, "desktop.ini");
         if (!File.Exists(ini))
             return null;
 
-        // Sections are ignored: the first line starting with "IconFile=" wins, in any case.
+        // Sections are ignored: the first line starting with "IconFile=" or with the
+        // "IconResource=" that the shell writes wins, in any case. "IconResource=C:\Art\A.ico,0"
+        // gives "C:\Art\A.ico".
         foreach (var linea in File.ReadLines(ini))
         {
             if (linea.StartsWith("IconFile=", StringComparison.OrdinalIgnoreCase))
                 return linea["IconFile=".Length..].Trim();
+            if (linea.StartsWith("IconResource=", StringComparison.OrdinalIgnoreCase))
+            {
+                string valor = linea["IconResource=".Length..].Trim();
+                int coma = valor.LastIndexOf(',');
+                return coma >= 0 ? valor[..coma] : valor;
+            }
         }
 
         return null;

@@ -29,6 +29,15 @@ public class ArchivosTests
         await Archivos.AplicaIcono();
         Assert.False(Directory.Exists(Path.Combine(destino, ".cf")));
         Assert.True(File.Exists(Path.Combine(Config.CarpetaInstalacion, "Art", Config.NombreArchivo() + ".ico")));
+
+        // The shell writes the icon as IconResource=<path>,<index>; the next design's apply
+        // deletes that icon from Art.
+        string previo = Path.Combine(Config.CarpetaInstalacion, "Art", Config.NombreArchivo() + ".ico");
+        File.WriteAllLines(Path.Combine(destino, "desktop.ini"), ["[.ShellClassInfo]", $"IconResource={previo},0"]);
+        Config.ColorPrincipal = Color.FromArgb(1, 2, 3);
+        await Archivos.AplicaIcono();
+        Assert.False(File.Exists(previo));
+        Assert.True(File.Exists(Path.Combine(Config.CarpetaInstalacion, "Art", Config.NombreArchivo() + ".ico")));
     }
 
     [Fact]
