@@ -722,7 +722,8 @@ internal static class Config
             string xmlPath = Path.Combine(CarpetaInstalacion, XmlConfig);
 
             // The JSON file wins. The XML in the install folder is migrated only when no JSON
-            // exists yet, and it is deleted after its entries are written as JSON.
+            // exists yet, and it is deleted only once it was read whole and its entries are
+            // written as JSON; otherwise it stays for the next start.
             if (File.Exists(jsonPath))
             {
                 string json = File.ReadAllText(jsonPath);
@@ -738,11 +739,11 @@ internal static class Config
                     ListaCarpetasSinc.Add(new ElementoCarpetaSinc(item.camino, item.icono));
                 }
             }
-            else if (File.Exists(xmlPath))
+            else if (File.Exists(xmlPath) && MigrarXmlASinc(xmlPath))
             {
-                MigrarXmlASinc(xmlPath);
                 PersistirCarpetaSinc();
-                Archivos.EliminarArchivo(xmlPath);
+                if (File.Exists(jsonPath))
+                    Archivos.EliminarArchivo(xmlPath);
             }
         }
         catch (Exception ex)
@@ -802,9 +803,9 @@ internal static class Config
 
     /// <summary>
     /// Only child elements carrying both path and icon attributes are kept. An error midway keeps
-    /// the entries read so far.
+    /// the entries read so far and answers false.
     /// </summary>
-    private static void MigrarXmlASinc(string xmlPath)
+    private static bool MigrarXmlASinc(string xmlPath)
     {
         try
         {
@@ -813,7 +814,7 @@ internal static class Config
 
             if (doc.DocumentElement is null)
             {
-                return;
+                return true;
             }
 
             foreach (XmlNode item in doc.DocumentElement.ChildNodes)
@@ -830,10 +831,12 @@ internal static class Config
                     ListaCarpetasSinc.Add(new ElementoCarpetaSinc(camino, icono));
                 }
             }
+            return true;
         }
         catch (Exception ex)
         {
             Archivos.EscribirErroresLog(MethodBase.GetCurrentMethod()?.Name, ex.ToString());
+            return false;
         }
     }
 

@@ -52,6 +52,13 @@ public class ListasTests
             Config.ListaCarpetasSinc.Clear();
             Config.LeerCarpetaSinc();
             Assert.Equal("A.ico", Assert.Single(Config.ListaCarpetasSinc).Icono);
+
+            // An XML that can't be read stays for the next start, and no JSON takes its place.
+            File.Delete(Path.Combine(Config.CarpetaAplicacion, "cfsinc.json"));
+            File.WriteAllText(xml, "<carpetas><carpeta camino=\"C:\\Nube\" icono=\"B.ico\"/>");
+            Config.LeerCarpetaSinc();
+            Assert.True(File.Exists(xml));
+            Assert.False(File.Exists(Path.Combine(Config.CarpetaAplicacion, "cfsinc.json")));
         }
         finally
         {
