@@ -667,11 +667,15 @@ namespace CustomFolder4
                     }
 
                     // The fields are filled directly from the picked colour, so no parse or clamp
-                    // is needed here.
-                    txtR.Text = color.R.ToString();
-                    txtG.Text = color.G.ToString();
-                    txtB.Text = color.B.ToString();
-                    txtHex.Text = $"#{color.R:X2}{color.G:X2}{color.B:X2}";
+                    // is needed here. They show only the colour EsSolapa selects: an Alt pick while
+                    // the main colour is selected leaves them on the main colour.
+                    if (principalSecundario == Config.EsSolapa)
+                    {
+                        txtR.Text = color.R.ToString();
+                        txtG.Text = color.G.ToString();
+                        txtB.Text = color.B.ToString();
+                        txtHex.Text = $"#{color.R:X2}{color.G:X2}{color.B:X2}";
+                    }
 
                     // Si venía un PNG personal cargado para preview, lo descartamos: el color manual
                     // manda y la preview vuelve a la rueda/degradado normal.
