@@ -588,12 +588,11 @@ public partial class MainWindow
 
     /// <summary>
     /// Lines the visible panels up beside the main window, one after another: to the right while
-    /// they fit on its screen, then to the left.
+    /// they fit on its screen, then to the left, never past the screen's left edge.
     /// </summary>
     private void ReposicionarPaneles()
     {
-        var pantalla = System.Windows.Forms.Screen.FromPoint(
-            new System.Drawing.Point((int)(Left + Width / 2), (int)Top)).WorkingArea;
+        Rect pantalla = AreaTrabajo(this);
         double derecha = Left + Width + 9;
         double izquierda = Left - 9;
         foreach (Window panel in new Window[] { _panelIconos, _panelEmblemas, _panelConfig, _panelMulticarpeta, _panelMulticarpetaSinc })
@@ -609,7 +608,7 @@ public partial class MainWindow
             else
             {
                 izquierda -= panel.Width;
-                panel.Left = izquierda;
+                panel.Left = Math.Max(izquierda, pantalla.Left);
                 izquierda -= 9;
             }
 

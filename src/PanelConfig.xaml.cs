@@ -106,12 +106,11 @@ public partial class PanelConfig : VentanaBase
     private void PositionNextTo(Window mainWindow)
     {
         double x = mainWindow.Left + mainWindow.Width + 9;
-        System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromPoint(
-            new System.Drawing.Point((int)(mainWindow.Left + mainWindow.Width / 2), (int)mainWindow.Top));
-        if (x + Width + 9 > screen.WorkingArea.Right)
+        Rect area = AreaTrabajo(mainWindow);
+        if (x + Width + 9 > area.Right)
             x = mainWindow.Left - Width - 9;
 
-        Left = x;
+        Left = Math.Max(x, area.Left);
         Top = mainWindow.Top;
     }
 

@@ -200,16 +200,14 @@ namespace CustomFolder4
         private void PositionNextTo(Window mainWindow)
         {
             // There is a 9-unit gap. With main Left 100 and Width 500, x is 609. If 609+360+9
-            // passes the work area's right edge, x becomes 100-360-9 = -269.
+            // passes the work area's right edge, x becomes 100-360-9 = -269, which is held at the
+            // work area's left edge.
             double x = mainWindow.Left + mainWindow.Width + 9;
-            System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromPoint(
-                new System.Drawing.Point(
-                    (int)(mainWindow.Left + mainWindow.Width / 2),
-                    (int)mainWindow.Top));
-            if (x + Width + 9 > screen.WorkingArea.Right)
+            Rect area = AreaTrabajo(mainWindow);
+            if (x + Width + 9 > area.Right)
                 x = mainWindow.Left - Width - 9;
 
-            Left = x;
+            Left = Math.Max(x, area.Left);
             Top = mainWindow.Top;
         }
 

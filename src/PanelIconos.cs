@@ -97,16 +97,14 @@ namespace CustomFolder4
         private void PositionNextTo(Window mainWindow)
         {
             // The gap is 9 units. With main Left 100 and Width 500, x is 609. If 609+360+9 exceeds
-            // the work area's right edge, the panel goes to 100-360-9 = -269.
+            // the work area's right edge, the panel goes to 100-360-9 = -269, which is held at the
+            // work area's left edge.
             double x = mainWindow.Left + mainWindow.Width + 9;
-            System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromPoint(
-                new System.Drawing.Point(
-                    (int)(mainWindow.Left + mainWindow.Width / 2),
-                    (int)mainWindow.Top));
-            if (x + Width + 9 > screen.WorkingArea.Right)
+            Rect area = AreaTrabajo(mainWindow);
+            if (x + Width + 9 > area.Right)
                 x = mainWindow.Left - Width - 9;
 
-            Left = x;
+            Left = Math.Max(x, area.Left);
             Top = mainWindow.Top;
         }
 

@@ -77,14 +77,13 @@ namespace CustomFolder4
         {
             // Prefers the right side with a 9 px gap. For example, with Left 100 and Width 800 the
             // panel goes at 909; if 909 + 260 + 9 passes the screen's working area, it moves to
-            // 100 - 260 - 9 = -169.
+            // 100 - 260 - 9 = -169, which is held at the working area's left edge.
             double derecha = mainWindow.Left + mainWindow.Width + 9;
             // The screen is chosen from the top-centre point of the main window.
-            var screen = System.Windows.Forms.Screen.FromPoint(
-                new System.Drawing.Point((int)(mainWindow.Left + mainWindow.Width / 2), (int)mainWindow.Top));
-            if (derecha + Width + 9 > screen.WorkingArea.Right)
+            Rect area = AreaTrabajo(mainWindow);
+            if (derecha + Width + 9 > area.Right)
                 derecha = mainWindow.Left - Width - 9;
-            Left = derecha;
+            Left = Math.Max(derecha, area.Left);
             Top = mainWindow.Top;
         }
 

@@ -126,6 +126,16 @@ public class VentanaBase : Window
         Cursor = null;
     }
 
+    // Área de trabajo de la pantalla que muestra la ventana, en las unidades de WPF (Left, Width):
+    // Screen trabaja en píxeles físicos, que con un escalado por encima del 100 % son más.
+    protected static Rect AreaTrabajo(Window ventana)
+    {
+        DpiScale dpi = VisualTreeHelper.GetDpi(ventana);
+        System.Drawing.Rectangle area = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(
+            (int)((ventana.Left + ventana.Width / 2) * dpi.DpiScaleX), (int)(ventana.Top * dpi.DpiScaleY))).WorkingArea;
+        return new Rect(area.Left / dpi.DpiScaleX, area.Top / dpi.DpiScaleY, area.Width / dpi.DpiScaleX, area.Height / dpi.DpiScaleY);
+    }
+
     // Abre un enlace en el navegador predeterminado; un fallo solo se registra.
     protected static void AbrirEnlace(string url)
     {

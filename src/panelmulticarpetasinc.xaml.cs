@@ -70,15 +70,15 @@ public partial class PanelMulticarpetaSinc : VentanaBase
     private void PositionNextTo(Window mainWindow)
     {
         // Example with a 9 px gap: main Left 100 and Width 400 give left 509. If 509+260+9 runs
-        // past the working area, the panel goes to 100-260-9 = -169.
+        // past the working area, the panel goes to 100-260-9 = -169, which is held at the working
+        // area's left edge.
         double left = mainWindow.Left + mainWindow.Width + 9;
         // The monitor is taken from the top-centre of the main window, so on several screens the
         // check uses the screen that holds it.
-        System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromPoint(
-            new System.Drawing.Point((int)(mainWindow.Left + mainWindow.Width / 2), (int)mainWindow.Top));
-        if (left + Width + 9 > screen.WorkingArea.Right)
+        Rect area = AreaTrabajo(mainWindow);
+        if (left + Width + 9 > area.Right)
             left = mainWindow.Left - Width - 9;
-        Left = left;
+        Left = Math.Max(left, area.Left);
         Top = mainWindow.Top;
     }
 
