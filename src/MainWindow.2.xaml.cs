@@ -146,7 +146,7 @@ public partial class MainWindow : VentanaBase
         try
         {
             int index = IconoPredefinido.Estilo;
-            RecursosEstilo recursos = ObtenerRecursos(index);
+            using RecursosEstilo recursos = ObtenerRecursos(index);
             System.Drawing.Image img = Imagenes.PintarIcono(_colorPrincipal, _colorSecundario,
                 Config.AnguloDegradado,
                 Config.EsSolapa ? _colorSecundario : _colorPrincipal, _modoRotado,

@@ -328,7 +328,8 @@ namespace CustomFolder4
         /// <summary>
         /// This is a struct holding only Bitmap references, so copying it copies the references and
         /// not the images. Every copy shares the same five bitmaps, and disposing them through one
-        /// copy leaves the others pointing at disposed images.
+        /// copy leaves the others pointing at disposed images. ObtenerRecursos hands out clones, which
+        /// their receiver disposes.
         /// </summary>
         private record struct RecursosEstilo(
           Bitmap Mascara1,
@@ -336,6 +337,16 @@ namespace CustomFolder4
           Bitmap Fondo1,
           Bitmap Fondo2,
           Bitmap Final1
-        );
+        ) : IDisposable
+        {
+            public readonly void Dispose()
+            {
+                Mascara1.Dispose();
+                Mascara2.Dispose();
+                Fondo1.Dispose();
+                Fondo2.Dispose();
+                Final1.Dispose();
+            }
+        }
     }
 }

@@ -190,23 +190,26 @@ namespace CustomFolder4
                 img = combinado;
             }
 
-            // The 90° mode turns the image the opposite way (270°) and 180° stays as is. Every
-            // other mode, 270° included, leaves the image unrotated.
+            // The 90° and 270° modes turn the image the opposite way and 180° stays as is. Every
+            // other mode leaves the image unrotated.
             var rotado = _modoRotado switch
             {
                 RotateFlipType.Rotate90FlipNone => RotateFlipType.Rotate270FlipNone,
                 RotateFlipType.Rotate180FlipNone => RotateFlipType.Rotate180FlipNone,
+                RotateFlipType.Rotate270FlipNone => RotateFlipType.Rotate90FlipNone,
                 _ => RotateFlipType.RotateNoneFlipNone,
             };
             img.RotateFlip(rotado);
 
             var idIcono = IconoPredefinido.Estilo;
-            var recursos = ObtenerRecursos(idIcono);
+            using var recursos = ObtenerRecursos(idIcono);
 
             var colorConSoporte = Config.EsSolapa ? _colorSecundario : _colorPrincipal;
 
-            var fondo1 = Imagenes.PintarConImagen(recursos.Mascara1, CompositarSobreFondo(img, _colorPrincipal, _colorSecundario))!;
-            var unidadIzq = Imagenes.PintarConImagen(recursos.Mascara2, CompositarSobreColor(img, colorConSoporte))!;
+            using var sobreFondo = CompositarSobreFondo(img, _colorPrincipal, _colorSecundario);
+            using var sobreColor = CompositarSobreColor(img, colorConSoporte);
+            using var fondo1 = Imagenes.PintarConImagen(recursos.Mascara1, sobreFondo)!;
+            using var unidadIzq = Imagenes.PintarConImagen(recursos.Mascara2, sobreColor)!;
             var imagen = Imagenes.ArmarCarpeta(unidadIzq, fondo1, _modoRotado,
                 recursos.Fondo1, recursos.Fondo2, recursos.Final1)!;
 

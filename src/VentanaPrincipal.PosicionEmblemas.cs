@@ -249,7 +249,9 @@ public partial class MainWindow
     {
         _bmpPngFlotante = pngBmp;
         // A clone keeps the backup independent of later changes to ImagenIcono. It stays null when
-        // there is no icon, and cancelling then leaves the preview as it is.
+        // there is no icon, and cancelling then leaves the preview as it is. A backup left by an
+        // applied placement is released first.
+        _iconoBackupPng?.Dispose();
         _iconoBackupPng = IconoMuestra.ImagenIcono != null
             ? (System.Drawing.Bitmap)IconoMuestra.ImagenIcono.Clone()
             : null;
@@ -378,16 +380,18 @@ public partial class MainWindow
 
         if (_iconoBackupPng is null) return;
         imgIconoMuestra.Source = ToBitmapSource(_iconoBackupPng);
+        _iconoBackupPng.Dispose();
         _iconoBackupPng        = null;
     }
 
     /// <summary>
-    /// This counter-rotates the 90 and 180 modes. Rotate270 and every flip mode map to no rotation.
+    /// This counter-rotates the 90, 180 and 270 modes. Every flip mode maps to no rotation.
     /// </summary>
     private System.Drawing.RotateFlipType ModoImagenActual() => _modoRotado switch
     {
         System.Drawing.RotateFlipType.Rotate90FlipNone  => System.Drawing.RotateFlipType.Rotate270FlipNone,
         System.Drawing.RotateFlipType.Rotate180FlipNone => System.Drawing.RotateFlipType.Rotate180FlipNone,
+        System.Drawing.RotateFlipType.Rotate270FlipNone => System.Drawing.RotateFlipType.Rotate90FlipNone,
         _                                               => System.Drawing.RotateFlipType.RotateNoneFlipNone,
     };
 
@@ -413,12 +417,14 @@ public partial class MainWindow
             cuadrado.RotateFlip(modo);
 
         int estilo           = IconoPredefinido.Estilo;
-        RecursosEstilo recursos = ObtenerRecursos(estilo);
+        using RecursosEstilo recursos = ObtenerRecursos(estilo);
         // The colour behind the second mask depends on Config.EsSolapa.
         System.Drawing.Color sep = Config.EsSolapa ? _colorSecundario : _colorPrincipal;
 
-        using System.Drawing.Bitmap interior1 = (System.Drawing.Bitmap)Imagenes.PintarConImagen(recursos.Mascara1, CompositarSobreFondo(cuadrado, _colorPrincipal, _colorSecundario));
-        using System.Drawing.Bitmap interior2 = (System.Drawing.Bitmap)Imagenes.PintarConImagen(recursos.Mascara2, CompositarSobreColor(cuadrado, sep));
+        using System.Drawing.Bitmap sobreFondo = CompositarSobreFondo(cuadrado, _colorPrincipal, _colorSecundario);
+        using System.Drawing.Bitmap sobreColor = CompositarSobreColor(cuadrado, sep);
+        using System.Drawing.Bitmap interior1 = (System.Drawing.Bitmap)Imagenes.PintarConImagen(recursos.Mascara1, sobreFondo);
+        using System.Drawing.Bitmap interior2 = (System.Drawing.Bitmap)Imagenes.PintarConImagen(recursos.Mascara2, sobreColor);
         using System.Drawing.Bitmap preview  = (System.Drawing.Bitmap)Imagenes.ArmarCarpeta(interior2, interior1, _modoRotado, recursos.Fondo1, recursos.Fondo2, recursos.Final1);
 
         imgIconoMuestra.Source = ToBitmapSource(preview);
