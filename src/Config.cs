@@ -235,7 +235,8 @@ internal static class Config
 
     /// <summary>
     /// Saves first so the new process starts with the chosen language, then starts it before
-    /// shutting this one down. If anything fails, the current instance keeps running.
+    /// shutting this one down. If anything fails, the save included (it logs its own errors, so
+    /// config.json is read back), the current instance keeps running.
     /// </summary>
     internal static void ReiniciarConIdioma(string codigo)
     {
@@ -243,6 +244,8 @@ internal static class Config
         {
             IdiomaActual = codigo;
             GuardarConfiguracion();
+            if (ConfigJson.LeerIdioma() != codigo)
+                return;
             Process.Start(Environment.ProcessPath);
             Application.Current.Shutdown();
         }
@@ -847,7 +850,7 @@ internal static class Config
     {
         try
         {
-            HttpResponseMessage response = await _httpClient
+            using HttpResponseMessage response = await _httpClient
                 .GetAsync($"{UrlVersion}{RegistrarUso}{VersionComercial}");
 
             response.EnsureSuccessStatusCode();

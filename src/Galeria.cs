@@ -174,8 +174,9 @@ namespace CustomFolder4
         private static string ImagenDataUri(string packUri)
         {
             var info = System.Windows.Application.GetResourceStream(new Uri(packUri));
+            using var recurso = info?.Stream;
             using var ms = new MemoryStream();
-            info?.Stream.CopyTo(ms);
+            recurso?.CopyTo(ms);
             return "data:image/png;base64," + Convert.ToBase64String(ms.ToArray());
         }
 
@@ -194,7 +195,7 @@ namespace CustomFolder4
                 var nombreArchivo = Path.GetFileName(ruta);
                 var nombreSinExtension = Path.GetFileNameWithoutExtension(ruta);
                 var extension = Path.GetExtension(ruta).TrimStart('.').ToUpperInvariant();
-                var uri = "file:///" + ruta.Replace("\\", "/").Replace(" ", "%20").Replace("#", "%23");
+                var uri = "file:///" + ruta.Replace("%", "%25").Replace("\\", "/").Replace(" ", "%20").Replace("#", "%23");
                 // Names are HTML-encoded because they go into attributes and text, where & or
                 // quotes would break the markup.
                 var nombreEnc = WebUtility.HtmlEncode(nombreArchivo);

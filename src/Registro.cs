@@ -36,7 +36,7 @@ public static string? Leer(string rama, string clave)
 public static void UsarShiftMenuContextual(bool valor)
 {
     try
-        {RegistryKey? llave = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes\Directory\shell\CustomFolder", true);
+        {using RegistryKey? llave = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes\Directory\shell\CustomFolder", true);
         // An empty "extended" value makes Explorer show the verb only with Shift held. DeleteValue
         // throws when the value is absent; the exception is caught and logged below.
         if (valor) llave?.SetValue("extended", Vacio);
@@ -59,6 +59,7 @@ public static void UsarShiftMenuContextual(bool valor)
             // carpeta is concatenated directly, so it must end with a path separator. ", 0"
             // selects the first icon in the executable.
             llave?.SetValue("icon", carpeta + "CustomFolder.exe, 0");
+            llave?.Close();
 
             llave = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Classes\Directory\shell\CustomFolder\command");
             // If the command key cannot be created, the icon entry stays without a command.
