@@ -34,7 +34,7 @@ public class ArchivosTests
         // deletes that icon from Art.
         string previo = Path.Combine(Config.CarpetaInstalacion, "Art", Config.NombreArchivo() + ".ico");
         File.WriteAllLines(Path.Combine(destino, "desktop.ini"), ["[.ShellClassInfo]", $"IconResource={previo},0"]);
-        Config.ColorPrincipal = Color.FromArgb(1, 2, 3);
+        Config.AnguloDegradado++;
         await Archivos.AplicaIcono();
         Assert.False(File.Exists(previo));
         Assert.True(File.Exists(Path.Combine(Config.CarpetaInstalacion, "Art", Config.NombreArchivo() + ".ico")));
