@@ -12,7 +12,6 @@ using Color = System.Drawing.Color;
 using FontFamily = System.Windows.Media.FontFamily;
 using HatchStyle = System.Drawing.Drawing2D.HatchStyle;
 using Image = System.Windows.Controls.Image;
-using Legacy = System.Windows.Forms;
 using MediaColor = System.Windows.Media.Color;
 using MediaPixelFormats = System.Windows.Media.PixelFormats;
 using Pen = System.Windows.Media.Pen;

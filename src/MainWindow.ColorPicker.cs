@@ -9,7 +9,6 @@ using WpfColor = System.Windows.Media.Color;
 using DrawingColor = System.Drawing.Color;
 using InputKey = System.Windows.Input.Key;
 using InputModifierKeys = System.Windows.Input.ModifierKeys;
-using WpfMath = System.Math;
 
 namespace CustomFolder4
 {
@@ -200,7 +199,7 @@ namespace CustomFolder4
 
             // Out-of-range input is clamped, not wrapped: 400 becomes 359. This also keeps the -1
             // "off" value out of reach from the text field.
-            angulo = WpfMath.Clamp(angulo, 0, 359);
+            angulo = Math.Clamp(angulo, 0, 359);
             AplicarAnguloDegradado(angulo);
         }
 

@@ -1,5 +1,3 @@
-//MainWindow.xaml.cs
-
 using System;
 using System.Collections.Generic;
 using System.Drawing;
