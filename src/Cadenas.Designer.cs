@@ -131,9 +131,9 @@ namespace CustomFolder4 {
             }
         }
         
-        internal static string Config_UsarShitMenu {
+        internal static string Config_UsarShiftMenu {
             get {
-                return ResourceManager.GetString("Config.UsarShitMenu", resourceCulture);
+                return ResourceManager.GetString("Config.UsarShiftMenu", resourceCulture);
             }
         }
         

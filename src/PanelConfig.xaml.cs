@@ -72,7 +72,7 @@ public partial class PanelConfig : VentanaBase
         lblConfigTitulo.Text = Cadenas.Config_Titulo;
         chkBordes.Content = Cadenas.Programa_BordesRedondeados;
         chkPortable.Content = Cadenas.Config_UsarModoPortable;
-        chkShiftMenu.Content = Cadenas.Config_UsarShitMenu;
+        chkShiftMenu.Content = Cadenas.Config_UsarShiftMenu;
         chkCategorias.Content = Cadenas.Config_CategoriasEmblemas;
         lblIdioma.Text = Cadenas.Config_Idioma;
         btnRestablecerAvisos.Content = Cadenas.Config_RestablecerAvisos;
