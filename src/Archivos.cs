@@ -71,8 +71,8 @@ internal static class Archivos
         {
             // GetAttributes throws for a path that does not exist, so a missing path is logged and
             // reported as not a folder.
-            FileAttributes permiso = File.GetAttributes(carpeta);
-            return (permiso & FileAttributes.Directory) == FileAttributes.Directory;
+            FileAttributes atributos = File.GetAttributes(carpeta);
+            return (atributos & FileAttributes.Directory) == FileAttributes.Directory;
         }
         catch(Exception error)
         {

@@ -358,10 +358,9 @@ internal static class Config
             AnguloDegradado = datos.AnguloDegradado;
             MostrarCategoriasEmblemas = datos.MostrarCategoriasEmblemas;
             MostrarAvisoPosicionEmblema = datos.MostrarAvisoPosicionEmblema;
-            bool[] cate = datos.CategoriasEmblemasAbiertas;
             // Only an array of exactly six flags is taken; any other length keeps the current
             // flags.
-            if (cate is { Length: 6 })
+            if (datos.CategoriasEmblemasAbiertas is { Length: 6 })
             {
                 CategoriasEmblemasAbiertas = datos.CategoriasEmblemasAbiertas;
             }
@@ -665,7 +664,7 @@ internal static class Config
     /// </summary>
     public static void ActualizaListaCarpetasSinc(ElementoCarpetaSinc carpeta, string nombreIcono)
     {
-        ElementoCarpetaSinc elemental = null;
+        ElementoCarpetaSinc elemento = null;
         bool existeCarpeta = false;
         try
         {
@@ -673,16 +672,16 @@ internal static class Config
             foreach (ElementoCarpetaSinc buscarCarpeta in
                      ListaCarpetasSinc.Where(buscar => buscar.Camino.Equals(carpeta.Camino, StringComparison.OrdinalIgnoreCase)))
             {
-                elemental = buscarCarpeta;
+                elemento = buscarCarpeta;
                 existeCarpeta = true;
             }
 
             if (!existeCarpeta)
             {
-                return; ;
+                return;
             }
 
-            elemental.Icono = nombreIcono;
+            elemento.Icono = nombreIcono;
             PersistirCarpetaSinc();
         }
         catch (Exception ex)

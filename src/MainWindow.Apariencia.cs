@@ -36,10 +36,10 @@ public partial class MainWindow : VentanaBase
         // square corners.
         RootBorder.Clip = new System.Windows.Media.RectangleGeometry(
             new Rect(0, 0, Width, Height), radio, radio);
-        double radio2 = Config.BordesRedondeados ? radioIcono : 0;
-        fondoIcono.CornerRadius = new(radio2);
-        rectGlassBg.RadiusX = radio2;
-        rectGlassBg.RadiusY = radio2;
+        double radioMuestra = Config.BordesRedondeados ? radioIcono : 0;
+        fondoIcono.CornerRadius = new(radioMuestra);
+        rectGlassBg.RadiusX = radioMuestra;
+        rectGlassBg.RadiusY = radioMuestra;
     }
 
     public void TemaSiguiente()
@@ -144,14 +144,13 @@ public partial class MainWindow : VentanaBase
     {
         try
         {
-            int index = IconoPredefinido.Estilo;
-            using RecursosEstilo recursos = ObtenerRecursos(index);
-            System.Drawing.Image img = Imagenes.PintarIcono(_colorPrincipal, _colorSecundario,
+            using RecursosEstilo recursos = ObtenerRecursos(IconoPredefinido.Estilo);
+            Bitmap img = Imagenes.PintarIcono(_colorPrincipal, _colorSecundario,
                 Config.AnguloDegradado,
                 Config.EsSolapa ? _colorSecundario : _colorPrincipal, _modoRotado,
                 recursos.Mascara1, recursos.Mascara2, recursos.Fondo1, recursos.Fondo2, recursos.Final1);
 
-            imgIconoMuestra.Source = ToBitmapSource((Bitmap)img);
+            imgIconoMuestra.Source = ToBitmapSource(img);
             IconoMuestra.ImagenIcono = img;
         }
         catch (Exception ex)
@@ -247,8 +246,7 @@ public partial class MainWindow : VentanaBase
         // Se clona el Bitmap desde el stream y se libera el stream, así el archivo no queda bloqueado
         using var ms = new MemoryStream(File.ReadAllBytes(archivo));
         using var imagen = System.Drawing.Image.FromStream(ms);
-        Bitmap bmp = new(imagen);
-        return bmp;
+        return new Bitmap(imagen);
     }
 
     private RecursosEstilo ObtenerRecursos(int estilo)

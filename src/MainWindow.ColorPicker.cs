@@ -620,7 +620,7 @@ namespace CustomFolder4
 
             // Holding Alt writes to the secondary colour without changing EsSolapa, so the RGB
             // fields stay bound to the colour selected before.
-            bool principalSecundario = Config.EsSolapa || System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Alt;
+            bool esSecundario = Config.EsSolapa || System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Alt;
 
             // Modifiers are compared exactly: Control alone paints the window background and Shift
             // alone the icon sample background. Any other combination, Alt included, goes to the
@@ -652,7 +652,7 @@ namespace CustomFolder4
                 }
                 default:
                 {
-                    if (principalSecundario)
+                    if (esSecundario)
                     {
                         _colorSecundario = color;
                         Config.ColorSecundario = color;
@@ -668,7 +668,7 @@ namespace CustomFolder4
                     // The fields are filled directly from the picked colour, so no parse or clamp
                     // is needed here. They show only the colour EsSolapa selects: an Alt pick while
                     // the main colour is selected leaves them on the main colour.
-                    if (principalSecundario == Config.EsSolapa)
+                    if (esSecundario == Config.EsSolapa)
                     {
                         txtR.Text = color.R.ToString();
                         txtG.Text = color.G.ToString();

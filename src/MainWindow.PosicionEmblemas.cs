@@ -145,7 +145,7 @@ public partial class MainWindow
         System.Drawing.Bitmap transformado = TransformarEmblema();
 
         // This is the on-screen size at the current scale. For example, 120 px at 0.5 gives 60.
-        int emblemaReal = (int)Math.Round(_emblemaActual.Width * _emblemaEscala);
+        int emblemaAncho = (int)Math.Round(_emblemaActual.Width * _emblemaEscala);
         int emblemaAlto = (int)Math.Round(_emblemaActual.Height * _emblemaEscala);
 
         System.Drawing.Point posicion;
@@ -159,7 +159,7 @@ public partial class MainWindow
             // The transformed bitmap can differ in size from the scaled overlay, so it is placed
             // by matching centres. For example, overlay left 50 and width 60 give centre 80; a 85
             // px transformed image then starts at 80 − 42 = 38.
-            int centroX = emblemaEnIconoX + emblemaReal / 2;
+            int centroX = emblemaEnIconoX + emblemaAncho / 2;
             int centroY = emblemaEnIconoY + emblemaAlto / 2;
             posicion = new System.Drawing.Point(
                 centroX - transformado.Width / 2,
@@ -171,7 +171,7 @@ public partial class MainWindow
         else
         {
             System.Drawing.Point p = ObtenerPuntoEmblema(_posicionEmblemaActual);
-            int centroX = p.X + emblemaReal / 2;
+            int centroX = p.X + emblemaAncho / 2;
             int centroY = p.Y + emblemaAlto / 2;
             posicion = new System.Drawing.Point(
                 centroX - transformado.Width / 2,
@@ -259,8 +259,8 @@ public partial class MainWindow
         _pngAngulo      = 0;
         _pngEscala      = 1.0;
 
-        double w = pngBmp.Width  * 1.0;
-        double h = pngBmp.Height * 1.0;
+        double w = pngBmp.Width;
+        double h = pngBmp.Height;
         imgPngFlotante.Source          = ToBitmapSource(pngBmp);
         imgPngFlotante.Width           = w;
         imgPngFlotante.Height          = h;
@@ -416,16 +416,15 @@ public partial class MainWindow
         if (modo != System.Drawing.RotateFlipType.RotateNoneFlipNone)
             cuadrado.RotateFlip(modo);
 
-        int estilo           = IconoPredefinido.Estilo;
-        using RecursosEstilo recursos = ObtenerRecursos(estilo);
+        using RecursosEstilo recursos = ObtenerRecursos(IconoPredefinido.Estilo);
         // The colour behind the second mask depends on Config.EsSolapa.
-        System.Drawing.Color sep = Config.EsSolapa ? _colorSecundario : _colorPrincipal;
+        System.Drawing.Color colorSolapa = Config.EsSolapa ? _colorSecundario : _colorPrincipal;
 
         using System.Drawing.Bitmap sobreFondo = CompositarSobreFondo(cuadrado, _colorPrincipal, _colorSecundario);
-        using System.Drawing.Bitmap sobreColor = CompositarSobreColor(cuadrado, sep);
-        using System.Drawing.Bitmap interior1 = (System.Drawing.Bitmap)Imagenes.PintarConImagen(recursos.Mascara1, sobreFondo);
-        using System.Drawing.Bitmap interior2 = (System.Drawing.Bitmap)Imagenes.PintarConImagen(recursos.Mascara2, sobreColor);
-        using System.Drawing.Bitmap preview  = (System.Drawing.Bitmap)Imagenes.ArmarCarpeta(interior2, interior1, _modoRotado, recursos.Fondo1, recursos.Fondo2, recursos.Final1);
+        using System.Drawing.Bitmap sobreColor = CompositarSobreColor(cuadrado, colorSolapa);
+        using System.Drawing.Bitmap interiorCuerpo = Imagenes.PintarConImagen(recursos.Mascara1, sobreFondo);
+        using System.Drawing.Bitmap interiorSolapa = Imagenes.PintarConImagen(recursos.Mascara2, sobreColor);
+        using System.Drawing.Bitmap preview  = Imagenes.ArmarCarpeta(interiorSolapa, interiorCuerpo, _modoRotado, recursos.Fondo1, recursos.Fondo2, recursos.Final1);
 
         imgIconoMuestra.Source = ToBitmapSource(preview);
     }
@@ -680,8 +679,8 @@ public partial class MainWindow
         double dispH = imgPngFlotante.Height;
         // This is the image centre in icon pixels. For example, border left 100, width 80 and icon
         // origin 60 give a centre of 82, so a 90 px transformed bitmap starts at 37.
-        double normCenterX = (Canvas.GetLeft(borderPngFlotante) + 2 + dispW / 2.0 - iconPos.X) * 1.0;
-        double normCenterY = (Canvas.GetTop(borderPngFlotante)  + 2 + dispH / 2.0 - iconPos.Y) * 1.0;
+        double normCenterX = Canvas.GetLeft(borderPngFlotante) + 2 + dispW / 2.0 - iconPos.X;
+        double normCenterY = Canvas.GetTop(borderPngFlotante)  + 2 + dispH / 2.0 - iconPos.Y;
         int bmpX = (int)(normCenterX - transformed.Width  / 2.0);
         int bmpY = (int)(normCenterY - transformed.Height / 2.0);
         return (bmpX, bmpY);

@@ -104,7 +104,7 @@ namespace CustomFolder4
                 // PNGs are only shrunk, other formats are always fitted to 256. For example,
                 // 512×256 becomes 256×128. A 100×50 JPG grows to 256×128, while a 100×50 PNG stays
                 // 100×50.
-                var (src4, md5) = await Task.Run(() => EscalarImagen(archivo, ext == ".PNG"));
+                var (escalada, md5) = await Task.Run(() => EscalarImagen(archivo, ext == ".PNG"));
 
                 // Backup antes de tocar nada: acción única de guardar la imagen actual.
                 GuardarDisenoPrevioPng();
@@ -112,7 +112,7 @@ namespace CustomFolder4
                 Config.ArchivoImagen = true;
                 Config.NombreArchivoImagen = md5;
 
-                IniciarPosicionamientoPng(src4);
+                IniciarPosicionamientoPng(escalada);
 
                 ReproducirSonido();
             }
@@ -201,17 +201,16 @@ namespace CustomFolder4
             };
             img.RotateFlip(rotado);
 
-            var idIcono = IconoPredefinido.Estilo;
-            using var recursos = ObtenerRecursos(idIcono);
+            using var recursos = ObtenerRecursos(IconoPredefinido.Estilo);
 
-            var colorConSoporte = Config.EsSolapa ? _colorSecundario : _colorPrincipal;
+            var colorSolapa = Config.EsSolapa ? _colorSecundario : _colorPrincipal;
 
             using var sobreFondo = CompositarSobreFondo(img, _colorPrincipal, _colorSecundario);
-            using var sobreColor = CompositarSobreColor(img, colorConSoporte);
-            using var fondo1 = Imagenes.PintarConImagen(recursos.Mascara1, sobreFondo)!;
-            using var unidadIzq = Imagenes.PintarConImagen(recursos.Mascara2, sobreColor)!;
-            var imagen = Imagenes.ArmarCarpeta(unidadIzq, fondo1, _modoRotado,
-                recursos.Fondo1, recursos.Fondo2, recursos.Final1)!;
+            using var sobreColor = CompositarSobreColor(img, colorSolapa);
+            using var cuerpo = Imagenes.PintarConImagen(recursos.Mascara1, sobreFondo);
+            using var solapa = Imagenes.PintarConImagen(recursos.Mascara2, sobreColor);
+            var imagen = Imagenes.ArmarCarpeta(solapa, cuerpo, _modoRotado,
+                recursos.Fondo1, recursos.Fondo2, recursos.Final1);
 
             img.Dispose();
 

@@ -105,7 +105,7 @@ public partial class MainWindow
             using var icoBmp = IcoToBitmap(archivo);
             var bs = ToBitmapSource(icoBmp);
 
-            var firstRowGrid = new Grid()
+            var container = new Grid()
             {
                 Width  = 96, Height = 96
             };
@@ -117,7 +117,7 @@ public partial class MainWindow
                 Stretch = Stretch.Uniform,
             };
             RenderOptions.SetBitmapScalingMode(img, BitmapScalingMode.HighQuality);
-            firstRowGrid.Children.Add(img);
+            container.Children.Add(img);
     
             var btnElim = new Image
             {
@@ -130,7 +130,7 @@ public partial class MainWindow
                 Opacity             = 0,  // invisible por defecto, visible en hover
                 ToolTip             = Cadenas.Emblemas_Eliminar
             };
-            firstRowGrid.Children.Add(btnElim);
+            container.Children.Add(btnElim);
     
             // Borde para estilo y click
             var border = new Border
@@ -138,7 +138,7 @@ public partial class MainWindow
                 Margin    = new Thickness(8),
                 Cursor    = Cursors.Hand,
                 Tag       = archivo,
-                Child     = firstRowGrid,
+                Child     = container,
                 ToolTip   = $"{icoBmp.Width} × {icoBmp.Height} px",
             };
             

@@ -191,12 +191,12 @@ public partial class PanelMulticarpetaSinc : VentanaBase
         Grid.SetColumn(iconoImg, 0);
 
         // Nombre truncado para evitar desbordamiento horizontal en el panel.
-        string? nombre22 = nombre != null && nombre.Length > 22 ? nombre[..22] : nombre;
+        string? nombreCorto = nombre != null && nombre.Length > 22 ? nombre[..22] : nombre;
         // The 22-character cut adds no ellipsis. TextTrimming only adds one if the cut text still
         // does not fit.
         var lbl = new TextBlock
         {
-            Text = nombre22,
+            Text = nombreCorto,
             VerticalAlignment = VerticalAlignment.Center,
             FontSize = 11,
             TextTrimming = TextTrimming.CharacterEllipsis,

@@ -16,20 +16,20 @@ private const string Vacio = "";
 // Lee un valor de la rama indicada de HKCU; devuelve null si no existe.
 public static string? Leer(string rama, string clave)
 {
-    string? ruta = null;
+    string? texto = null;
     try
     {
-        // A missing key gives a null llave and leaves ruta null.
+        // A missing key gives a null llave and leaves texto null.
         using var llave = Registry.CurrentUser.OpenSubKey(rama);
             var valor = llave?.GetValue(clave);
-            if (valor != null) ruta = valor.ToString();
+            if (valor != null) texto = valor.ToString();
     }
     catch (Exception ex)
     {
         // Errors are logged and the method returns null, the same as a missing value.
         Archivos.EscribirErroresLog(MethodBase.GetCurrentMethod()?.Name, ex.ToString());
     }
-    return ruta;
+    return texto;
 }
 
 
