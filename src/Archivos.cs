@@ -346,7 +346,7 @@ internal static class Archivos
     /// <returns>La ruta del icono, o null si no existe el archivo o la clave.</returns>
     private static string? LeerIconoDesktopIni(string carpeta)
     {
-        string ini = Path.Combine(carpeta, "desktop.ini");
+        string ini = Path.Combine(carpeta, Config.ArchivoSistema);
         if (!File.Exists(ini))
             return null;
 
@@ -416,7 +416,7 @@ internal static class Archivos
         {
             // The icon is always generated in Art, even in portable mode, where it is then copied.
             // If generation fails, the method returns before the target folder is changed.
-            icoArt = Path.Combine(Config.CarpetaInstalacion, "Art", nombre + Ico);
+            icoArt = Path.Combine(Config.CarpetaInstalacion, Config.CarpetaArt, nombre + Ico);
 
             // Modo instalado: limpiar el icono que Art usaba en esta carpeta antes de generar el nuevo,
             // para que Art no acumule iconos sin referencias.
@@ -433,7 +433,7 @@ internal static class Archivos
 
         try
         {
-            string carpetaInterna = Path.Combine(Config.CarpetaDestino, ".cf");
+            string carpetaInterna = Path.Combine(Config.CarpetaDestino, Config.CarpetaPortable);
 
             if (Config.ModoPortable)
             {
@@ -461,7 +461,7 @@ internal static class Archivos
         {
             dwMask = FCSM_ICONFILE,
             pszIconFile = Config.ModoPortable
-                ? Path.Combine(".cf", nombre + Ico)
+                ? Path.Combine(Config.CarpetaPortable, nombre + Ico)
                 : icoArt,
             cchIconFile = 0,
             iIconIndex = 0
@@ -541,7 +541,7 @@ internal static class Archivos
 
             // .cf is removed only after the second write, so the folder is never left pointing at
             // a deleted icon.
-            string carpetaInterna = Path.Combine(Config.CarpetaDestino, ".cf");
+            string carpetaInterna = Path.Combine(Config.CarpetaDestino, Config.CarpetaPortable);
             if (ExisteCarpeta(carpetaInterna))
                 EliminarCarpeta(carpetaInterna);
         }
@@ -562,8 +562,8 @@ internal static class Archivos
         {
             dwMask = FCSM_ICONFILE,
             pszIconFile = Config.ModoPortable
-                ? Path.Combine(".cf", nombre + Ico)
-                : Path.Combine(Config.CarpetaInstalacion, "Art", nombre + Ico),
+                ? Path.Combine(Config.CarpetaPortable, nombre + Ico)
+                : Path.Combine(Config.CarpetaInstalacion, Config.CarpetaArt, nombre + Ico),
             cchIconFile = 0,
             iIconIndex = 0
         };
@@ -598,7 +598,7 @@ internal static class Archivos
 
             Process.Start(new ProcessStartInfo()
             {
-                FileName = "explorer.exe",
+                FileName = Config.Explorer,
                 ArgumentList = { carpeta }
             });
         }
@@ -645,14 +645,14 @@ internal static class Archivos
     /// <param name="carpeta">Carpeta a actualizar</param>
     public static async Task ActualizaIconoCloud(string carpeta)
     {
-        string? icoGenerico = ObtieneIconoCloud(Path.Combine(carpeta, ".cf"));
+        string? icoGenerico = ObtieneIconoCloud(Path.Combine(carpeta, Config.CarpetaPortable));
         if (string.IsNullOrEmpty(icoGenerico))
             return;
 
         OsShell.LpshFolderCustomSettings folderSettings = new()
         {
             dwMask = FCSM_ICONFILE,
-            pszIconFile = Path.Combine(".cf", DevolverNombreArchivo(icoGenerico)),
+            pszIconFile = Path.Combine(Config.CarpetaPortable, DevolverNombreArchivo(icoGenerico)),
             cchIconFile = 0,
             iIconIndex = 0
         };
@@ -685,7 +685,7 @@ internal static class Archivos
             // are added with OR, so existing attributes are kept.
             File.SetAttributes(carpeta, File.GetAttributes(carpeta) | FileAttributes.System);
 
-            string desktopIni = Path.Combine(carpeta, "desktop.ini");
+            string desktopIni = Path.Combine(carpeta, Config.ArchivoSistema);
             if (File.Exists(desktopIni))
                 File.SetAttributes(desktopIni, File.GetAttributes(desktopIni) | FileAttributes.Hidden | FileAttributes.System);
         }

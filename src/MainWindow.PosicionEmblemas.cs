@@ -24,7 +24,7 @@ public partial class MainWindow
                 return;
             }
 
-            string carpetaEmblemas = Path.Combine(Config.CarpetaInstalacion, "Emblems", "User");
+            string carpetaEmblemas = Path.Combine(Config.CarpetaInstalacion, Config.CarpetaEmblems, Config.CarpetaEmblemsUsuario);
             Directory.CreateDirectory(carpetaEmblemas);
 
             string nombreArchivo = Path.GetFileName(archivo);
@@ -44,7 +44,7 @@ public partial class MainWindow
             // Images over 160 px on either side go through Imagenes.ValidarEmblema. A new Bitmap
             // is built from its result before the original is disposed. Images up to 160 px are
             // saved as they are.
-            if (original.Width > 160 || original.Height > 160)
+            if (original.Width > Config.MaxResolucionEmblema || original.Height > Config.MaxResolucionEmblema)
             {
                 bmp = new System.Drawing.Bitmap(Imagenes.ValidarEmblema(original));
                 original.Dispose();

@@ -43,7 +43,7 @@ namespace CustomFolder4
             _panelEmblemas.wrapUsuario.Children.Clear();
             Config.CantidadEmblemas = 0;
 
-            var files = Archivos.CargarArchivosCarpeta(Config.CarpetaInstalacion + "Emblems", "*.png");
+            var files = Archivos.CargarArchivosCarpeta(Config.CarpetaInstalacion + Config.CarpetaEmblems, Archivos.PatronPng);
 
             foreach (var archivo in files)
             {
@@ -66,7 +66,7 @@ namespace CustomFolder4
 
             // Emblemas propios del usuario (Emblems/User/)
             var filesUser = Archivos.CargarArchivosCarpeta(
-                Path.Combine(Config.CarpetaInstalacion, "Emblems", "User"), "*.png");
+                Path.Combine(Config.CarpetaInstalacion, Config.CarpetaEmblems, Config.CarpetaEmblemsUsuario), Archivos.PatronPng);
             // User emblems always go to wrapUsuario, whatever their name.
             foreach (var archivo in filesUser)
                 AgregarEmblemaItem(archivo, _panelEmblemas.wrapUsuario);
@@ -244,7 +244,7 @@ namespace CustomFolder4
         {
             if (e.ChangedButton != MouseButton.Middle) return;
             // Opens the main Emblems folder, even when the tile is a user emblem.
-            Archivos.AbrirCarpeta(Config.CarpetaInstalacion + "Emblems");
+            Archivos.AbrirCarpeta(Config.CarpetaInstalacion + Config.CarpetaEmblems);
             e.Handled = true;
         } 
         #endregion

@@ -91,7 +91,7 @@ public partial class MainWindow
         // Unreadable files are logged and skipped.
         Config.CantidadIconosPersonales = 0;
 
-        var archivos = Archivos.CargarArchivosCarpeta(Config.CarpetaInstalacion + "Icons", "*.ico").ToList();
+        var archivos = Archivos.CargarArchivosCarpeta(Config.CarpetaInstalacion + Config.CarpetaIcons, Archivos.PatronIco).ToList();
         foreach (var archivo in archivos)
             AgregarIconoItem(archivo);
 
@@ -210,7 +210,7 @@ public partial class MainWindow
     private static void OnIconoMiddleClick(object sender, MouseButtonEventArgs e)
     {
         if (e.ChangedButton != MouseButton.Middle) return;
-        Archivos.AbrirCarpeta(Config.CarpetaInstalacion + "Icons");
+        Archivos.AbrirCarpeta(Config.CarpetaInstalacion + Config.CarpetaIcons);
         e.Handled = true;
     }
 
@@ -232,7 +232,7 @@ public partial class MainWindow
             if (fi.Length > 0x200000) { new Mensaje(Cadenas.Programa_ArchivoDemasiadoGrande, Config.ColorTitulo).ShowDialog();  return; }
 
             var nombreIco = Path.GetFileNameWithoutExtension(archivo) + ".ico";
-            var destino   = Path.Combine(Config.CarpetaInstalacion, "Icons", nombreIco);
+            var destino   = Path.Combine(Config.CarpetaInstalacion, Config.CarpetaIcons, nombreIco);
             // The name ignores the source extension, so "a.png" and an existing "a.ico" collide
             // and the drop is refused.
             if (Archivos.ExisteArchivo(destino)) { new Mensaje(Cadenas.Iconos_IconoExistente, Config.ColorTitulo).ShowDialog();  return; }
@@ -260,8 +260,8 @@ public partial class MainWindow
 
     private void ClonarIconoDesdeCarpeta(string carpeta)
     {
-        var cf  = Path.Combine(carpeta, ".cf");
-        var ini = Path.Combine(carpeta, "desktop.ini");
+        var cf  = Path.Combine(carpeta, Config.CarpetaPortable);
+        var ini = Path.Combine(carpeta, Config.ArchivoSistema);
         // Only folders with both a .cf subfolder and a desktop.ini can be cloned. Anything else is
         // ignored silently.
         if (!Archivos.ExisteCarpeta(cf) || !Archivos.ExisteArchivo(ini)) return;
@@ -269,7 +269,7 @@ public partial class MainWindow
         if (string.IsNullOrEmpty(nombreIco)) return;
         var rutaIco = Path.Combine(cf, nombreIco);
         if (!Archivos.ExisteArchivo(rutaIco)) return;
-        var destino = Path.Combine(Config.CarpetaInstalacion, "Icons", nombreIco);
+        var destino = Path.Combine(Config.CarpetaInstalacion, Config.CarpetaIcons, nombreIco);
         if (Archivos.ExisteArchivo(destino)) { new Mensaje(Cadenas.Iconos_IconoExistente, Config.ColorTitulo).ShowDialog();  return; }
         Archivos.CopiarArchivo(rutaIco, destino);
         AgregarIconoItem(destino);
@@ -324,13 +324,13 @@ public partial class MainWindow
     private void OnEstiloAnterior(object sender, MouseButtonEventArgs e)
     {
         // Styles run 1 to 5 and wrap at both ends.
-        IconoPredefinido.Estilo = IconoPredefinido.Estilo == 1 ? 5 : IconoPredefinido.Estilo - 1;
+        IconoPredefinido.Estilo = IconoPredefinido.Estilo == 1 ? Config.Templates : IconoPredefinido.Estilo - 1;
         AplicarEstilo();
     }
 
     private void OnEstiloSiguiente(object sender, MouseButtonEventArgs e)
     {
-        IconoPredefinido.Estilo = IconoPredefinido.Estilo == 5 ? 1 : IconoPredefinido.Estilo + 1;
+        IconoPredefinido.Estilo = IconoPredefinido.Estilo == Config.Templates ? 1 : IconoPredefinido.Estilo + 1;
         AplicarEstilo();
     }
 
@@ -432,7 +432,7 @@ public partial class MainWindow
     {
         bool faltaImagen = false;
         if (Config.NombreIconoPersonal != null)
-            faltaImagen = !Archivos.ExisteArchivo(Path.Combine(Config.CarpetaInstalacion, "Icons", Config.NombreIconoPersonal));
+            faltaImagen = !Archivos.ExisteArchivo(Path.Combine(Config.CarpetaInstalacion, Config.CarpetaIcons, Config.NombreIconoPersonal));
         // Checks the personal icon first, then up to ten emblem slots, stopping at the first
         // missing file. NombresEmblemas must hold at least ten entries.
         if (!faltaImagen)
@@ -513,7 +513,7 @@ public partial class MainWindow
             foreach (var carpeta in Config.ListaCarpetasSinc)
             {
                 if (!Archivos.ExisteCarpeta(carpeta.Camino) || !Archivos.PermisosCarpeta(carpeta.Camino)) continue;
-                var nuevoIcono = Archivos.DevolverNombreArchivo(Archivos.ObtieneIconoCloud(Path.Combine(carpeta.Camino, ".cf")));
+                var nuevoIcono = Archivos.DevolverNombreArchivo(Archivos.ObtieneIconoCloud(Path.Combine(carpeta.Camino, Config.CarpetaPortable)));
                 // Null means no icon was found. An unchanged name means the folder is already
                 // current.
                 if (nuevoIcono == null || nuevoIcono == carpeta.Icono) continue;

@@ -263,7 +263,7 @@ namespace CustomFolder4
             e.Handled = true;
             // The installation path is concatenated as is, so it must already end with a
             // separator.
-            Archivos.AbrirCarpeta(Config.CarpetaInstalacion + "Emblems");
+            Archivos.AbrirCarpeta(Config.CarpetaInstalacion + Config.CarpetaEmblems);
         }
     }
 }

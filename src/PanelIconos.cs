@@ -184,7 +184,7 @@ namespace CustomFolder4
             e.Handled = true;
             // The path is concatenated directly, so the installation folder must end with a
             // separator.
-            Archivos.AbrirCarpeta(Config.CarpetaInstalacion + "Icons");
+            Archivos.AbrirCarpeta(Config.CarpetaInstalacion + Config.CarpetaIcons);
         }
     }
 }

@@ -146,7 +146,7 @@ public partial class PanelMulticarpetaSinc : VentanaBase
         if (Config.ListaCarpetasSinc.Exists(e => e.Camino.Equals(ruta, StringComparison.OrdinalIgnoreCase)))
             return;
 
-        string identificador = Archivos.DevolverNombreArchivo(Archivos.ObtieneIconoCloud(Path.Combine(ruta, ".cf")));
+        string identificador = Archivos.DevolverNombreArchivo(Archivos.ObtieneIconoCloud(Path.Combine(ruta, Config.CarpetaPortable)));
         var elemento = new ElementoCarpetaSinc(ruta, identificador);
         // The entry is in the list before Config.AgregarCarpetaSinc runs.
         Config.ListaCarpetasSinc.Add(elemento);

@@ -91,7 +91,7 @@ public class VentanaBase : Window
     {
         int tema = Config.IdTema;
         // Themes 1–7 always get dark text here, unlike BrushTextoPanel, which uses ColorTitulo.
-        return tema >= 1 && tema <= 7 ? _brushContrasteOscuro : ColorContraste(Config.ColorFondo);
+        return tema >= 1 && tema <= Config.MaximoTema ? _brushContrasteOscuro : ColorContraste(Config.ColorFondo);
     }
 
 
