@@ -8,16 +8,16 @@ namespace CustomFolder4;
 public partial class AyudaAtajos : Window
 {
     // Fondos alternos de las filas y colores del texto de la tabla
+    /// <summary>
+    /// The two brushes alternate by row index, so even rows get the darker grey and odd rows the
+    /// lighter one.
+    /// </summary>
     private static readonly Brush[] _fondosFila =
     [
         new SolidColorBrush(Color.FromRgb(222, 222, 222)),
         new SolidColorBrush(Color.FromRgb(239, 239, 239)),
     ];
 
-    /// <summary>
-    /// The two brushes alternate by row index, so even rows get the darker grey and odd rows the
-    /// lighter one.
-    /// </summary>
     private static readonly Brush _brushTecla = Brushes.Black;
     private static readonly Brush _brushAccion = new SolidColorBrush(Color.FromRgb(85, 85, 85));
 

@@ -387,7 +387,6 @@ internal static class Config
             Archivos.EscribirErroresLog(MethodBase.GetCurrentMethod()?.Name, ex.ToString());
         }
     }
-#pragma warning disable SYSLIB0014
     /// <summary>
     /// Shared by all requests; each request gives up after 115 seconds.
     /// </summary>
@@ -395,7 +394,6 @@ internal static class Config
     {
         Timeout = TimeSpan.FromSeconds(115)
     };
-#pragma warning restore SYSLIB0014
 
     /// <summary>
     /// True only when the server text parses as a whole number above Version. Example: "404" gives
@@ -482,9 +480,7 @@ internal static class Config
     /// </summary>
     private static string HashEstable(string texto)
     {
-#pragma warning disable SYSLIB0021
         using MD5 md5 = MD5.Create();
-#pragma warning restore SYSLIB0021
         byte[] inputBytes = Encoding.UTF8.GetBytes(texto);
         byte[] hashBytes = md5.ComputeHash(inputBytes);
         return Convert.ToHexString(hashBytes);
@@ -626,9 +622,7 @@ internal static class Config
     /// </summary>
     public static string ObtenerMd5(string archivo)
     {
-#pragma warning disable SYSLIB0021
         using MD5 md5 = MD5.Create();
-#pragma warning restore SYSLIB0021
         using FileStream stream = File.OpenRead(archivo);
         byte[] hash = md5.ComputeHash(stream);
         return Convert.ToHexString(hash);

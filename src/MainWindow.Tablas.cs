@@ -13,8 +13,6 @@ using Window = System.Windows.Window;
 using MessageBox = System.Windows.MessageBox;
 using Color = System.Drawing.Color;
 
-#pragma warning disable IDE0060
-
 namespace CustomFolder4
 {
     public partial class MainWindow : VentanaBase
@@ -82,9 +80,8 @@ namespace CustomFolder4
         /// <summary>
         /// The numbers in the comments count from 1 while the array counts from 0, so theme 1 is
         /// Temas[0] and theme 26 is Temas[25]. Inserting or removing an entry shifts the index of
-        /// every later theme. The seventh entry has no number comment but is still theme 7, at
-        /// Temas[6]. It is the only theme that overrides Plantilla (5). Theme 19 overrides Giro (1)
-        /// and Paleta (4) but keeps the default Plantilla 1.
+        /// every later theme. Theme 7 is the only theme that overrides Plantilla (5). Theme 19
+        /// overrides Giro (1) and Paleta (4) but keeps the default Plantilla 1.
         /// </summary>
         private static readonly TemaColor[] Temas = new[]
         {
@@ -131,7 +128,7 @@ namespace CustomFolder4
                 Color.FromArgb(250, 250, 250),      //Color de muestra de la plantilla
                 48
             ),
-            new TemaColor(
+            new TemaColor(            //7
                 Color.FromArgb(228, 182, 190),      //Color principal
                 Color.FromArgb(252, 230, 235),      //Color secundario
                 Color.FromArgb( 45,  47,  52),      //Color inicial del fondo
