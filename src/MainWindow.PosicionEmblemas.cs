@@ -278,10 +278,10 @@ public partial class MainWindow
         lblEmblemaEscala.Text         = "100%";
 
         Point iconPos = IconPosEnCanvas();
-        // The −2 here is undone by the +2 in CalcularPosBitmapTransformado. This keeps the image
-        // centre, not the border corner, on the icon centre.
-        Canvas.SetLeft(borderPngFlotante, iconPos.X + (256 - w) / 2.0 - 2);
-        Canvas.SetTop (borderPngFlotante, iconPos.Y + (256 - h) / 2.0 - 2);
+        // The border thickness taken off here is added back in CalcularPosBitmapTransformado. This
+        // keeps the image centre, not the border corner, on the icon centre.
+        Canvas.SetLeft(borderPngFlotante, iconPos.X + (PngIconScreen - w) / 2.0 - PngBorderThick);
+        Canvas.SetTop (borderPngFlotante, iconPos.Y + (PngIconScreen - h) / 2.0 - PngBorderThick);
 
         lblEmblemaTransformTitulo.Text = Cadenas.Emblemas_Acciones;
         lblGiroEmblema.Text            = Cadenas.Emblemas_Giro;
@@ -679,8 +679,8 @@ public partial class MainWindow
         double dispH = imgPngFlotante.Height;
         // This is the image centre in icon pixels. For example, border left 100, width 80 and icon
         // origin 60 give a centre of 82, so a 90 px transformed bitmap starts at 37.
-        double normCenterX = Canvas.GetLeft(borderPngFlotante) + 2 + dispW / 2.0 - iconPos.X;
-        double normCenterY = Canvas.GetTop(borderPngFlotante)  + 2 + dispH / 2.0 - iconPos.Y;
+        double normCenterX = Canvas.GetLeft(borderPngFlotante) + PngBorderThick + dispW / 2.0 - iconPos.X;
+        double normCenterY = Canvas.GetTop(borderPngFlotante)  + PngBorderThick + dispH / 2.0 - iconPos.Y;
         int bmpX = (int)(normCenterX - transformed.Width  / 2.0);
         int bmpY = (int)(normCenterY - transformed.Height / 2.0);
         return (bmpX, bmpY);
