@@ -344,11 +344,11 @@ namespace CustomFolder4
         {
             BitmapImage Img(string n) => PngRecurso(n);
             // Dark-mode images use the same resource names with a "_d" suffix.
-            panelBotonesGrande!.Source = Img(oscuro ? "pngPanelGrande_d" : "pngPanelGrande");
-            btnAplicar!.Source  = Img(oscuro ? "pngAplicar_d"  : "pngAplicar");
-            btnReset!.Source    = Img(oscuro ? "pngReset_d"    : "pngReset");
-            btnAgregar!.Source  = Img(oscuro ? "btnAgregar_d"  : "btnAgregar");
-            btnLimpiar!.Source  = Img(oscuro ? "pngLimpiar_d"  : "pngLimpiar");
+            panelBotonesGrande.Source = Img(oscuro ? "pngPanelGrande_d" : "pngPanelGrande");
+            btnAplicar.Source  = Img(oscuro ? "pngAplicar_d"  : "pngAplicar");
+            btnReset.Source    = Img(oscuro ? "pngReset_d"    : "pngReset");
+            btnAgregar.Source  = Img(oscuro ? "btnAgregar_d"  : "btnAgregar");
+            btnLimpiar.Source  = Img(oscuro ? "pngLimpiar_d"  : "pngLimpiar");
         }
 
     }
